@@ -79,7 +79,7 @@ namespace PdbSyncClientLib
 
                 // Activating this window also activates the helper's window for the same
                 // operation.
-                m_OperationInterface.DoActivate(m_OperationID);
+                m_OperationInterface.Activate(m_OperationID);
             }
         }
 
@@ -95,7 +95,7 @@ namespace PdbSyncClientLib
                     if (m_OperationInterface != null)
                     {
                         Trace.WriteLine("Activating server window due to WM_ACTIVATEAPP");
-                        m_OperationInterface.DoActivate(m_OperationID);
+                        m_OperationInterface.Activate(m_OperationID);
                     }
                     break;
             }
@@ -227,7 +227,7 @@ namespace PdbSyncClientLib
             {
                 Trace.WriteLine("Activating server window due to client window activated");
 
-                m_OperationInterface.DoActivate(m_OperationID);
+                m_OperationInterface.Activate(m_OperationID);
             }
         }
 
@@ -247,7 +247,7 @@ namespace PdbSyncClientLib
                     if (m_OperationInterface != null)
                     {
                         Trace.WriteLine("Activating server window due to WM_ACTIVATEAPP");
-                        m_OperationInterface.DoActivate(m_OperationID);
+                        m_OperationInterface.Activate(m_OperationID);
                     }
                     break;
             }
