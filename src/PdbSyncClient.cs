@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using log4net;
@@ -135,7 +136,9 @@ namespace PdbSyncClientLib
                 Guid operationID = startOperation(GetOwnerCenter(owner));
                 WaitForCompletion(owner, operationInterface, operationID);
 
-                JToken returnValue = JObject.Parse(operationInterface.GetResults(operationID))["ReturnValue"];
+                // Strings stay strings: a text that looks like a date is not turned into one.
+                JObject results = JsonConvert.DeserializeObject<JObject>(operationInterface.GetResults(operationID), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
+                JToken returnValue = results["ReturnValue"];
                 return Task.FromResult((returnValue == null) ? default(T) : returnValue.ToObject<T>());
             }
             catch (Exception ex)

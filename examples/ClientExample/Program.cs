@@ -53,9 +53,14 @@ namespace ClientExample
                 }
                 form.Close();
             };
-            Application.Run(form);
-
-            helper?.Kill();
+            try
+            {
+                Application.Run(form);
+            }
+            finally
+            {
+                helper?.Kill();
+            }
         }
     }
 }

@@ -52,6 +52,11 @@ namespace CmnWebAPI
     public static class MethodExecutorExtensions
     {
         /// <summary>
+        /// Strings stay strings: a text that looks like a date is not turned into one.
+        /// </summary>
+        internal static readonly JsonSerializerSettings Settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
+
+        /// <summary>
         /// The typed call that the generated proxies make: a remote error is thrown here with the
         /// remote message.
         /// </summary>
@@ -89,7 +94,7 @@ namespace CmnWebAPI
 
         public string ProcessCommand(string command)
         {
-            JObject request = JObject.Parse(command);
+            JObject request = JsonConvert.DeserializeObject<JObject>(command, MethodExecutorExtensions.Settings);
             OutputWrapper<JObject> result = m_Executor.ExecuteMethod((string)request["MethodName"], (JObject)request["InputParams"]);
             return JsonConvert.SerializeObject(result, Formatting.None);
         }
@@ -111,7 +116,7 @@ namespace CmnWebAPI
         {
             JObject request = new JObject { ["MethodName"] = methodName, ["InputParams"] = inputParamsJson };
             string reply = m_CmdProc.ProcessCommand(request.ToString(Formatting.None));
-            return JsonConvert.DeserializeObject<OutputWrapper<JObject>>(reply);
+            return JsonConvert.DeserializeObject<OutputWrapper<JObject>>(reply, MethodExecutorExtensions.Settings);
         }
 
         public Task<OutputWrapper<JObject>> ExecuteMethodAsync(string methodName, JObject inputParamsJson)

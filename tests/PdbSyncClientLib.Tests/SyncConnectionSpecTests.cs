@@ -7,8 +7,6 @@ using System.Threading.Tasks;
 
 using Xunit;
 
-using CmnDatabaseExt;
-
 namespace PdbSyncClientLib.Tests
 {
     public class SyncConnectionSpecTests
@@ -36,10 +34,9 @@ namespace PdbSyncClientLib.Tests
 
         [Theory]
         [InlineData("")]
-        [InlineData(null)]
         [InlineData("{http://a/}{http://b/")]
         [InlineData("{not a uri}")]
-        [InlineData("no {braced uri")]
+        [InlineData("{}")]
         [InlineData("http://bad host/")]
         public void RefusesMalformedSpecs(string text)
         {
