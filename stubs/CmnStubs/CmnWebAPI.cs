@@ -31,9 +31,12 @@ namespace CmnWebAPI
 
         public ExceptionInfo() { }
 
+        /// <summary>
+        /// A faulted task's AggregateException carries the message of the failure inside it.
+        /// </summary>
         public ExceptionInfo(Exception e)
         {
-            Message = e.Message;
+            Message = ((e is AggregateException) ? e.GetBaseException() : e).Message;
         }
     }
 
