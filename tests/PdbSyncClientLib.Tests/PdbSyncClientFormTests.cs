@@ -78,7 +78,7 @@ namespace PdbSyncClientLib.Tests
         }
 
         [Fact]
-        public void LoginFindsTheUserAndCachesItForTheLoginState()
+        public void LoginFindsTheUserAndCachesItForTheLoginStateAndSwitchUser()
         {
             WithStartedClient((client, owner) =>
             {
@@ -88,18 +88,22 @@ namespace PdbSyncClientLib.Tests
                 Assert.Null(client.PerformLoginAsync(owner, "jdoe", "").Result);
 
                 Assert.Equal("jdoe", client.GetLoginStateAsync(owner).Result.CachedCredentials.m_UserName);
+                Assert.Equal("jdoe", client.SwitchUserDlgAsync(owner).Result.m_UserName);
+                client.ConfigureLoginDlgAsync(owner).Wait();
                 client.LogoutAsync(owner).Wait();
                 Assert.Null(client.GetLoginStateAsync(owner).Result.CachedCredentials);
             });
         }
 
         [Fact]
-        public void AccountsByRegionShowDeleteAndRestore()
+        public void AccountsByRegionCanBeEditedAndShowDeleteAndRestore()
         {
             WithStartedClient((client, owner) =>
             {
                 PdbUserInfo[] accounts = client.GetUserAccountsAsync(owner, RegionA).Result;
                 Assert.Equal(new[] { "admin", "jdoe" }, accounts.Select(a => a.m_UserName));
+
+                Assert.True(client.EditUserAccountAsync(owner, JdoeGUID, false).Result);
 
                 client.DeleteUserAccountAsync(owner, JdoeGUID).Wait();
                 Assert.True(client.GetUserAccountsAsync(owner, RegionA).Result.Single(a => a.m_UserGUID == JdoeGUID).m_bDeleted);
