@@ -90,9 +90,9 @@ namespace PdbSyncClientLib
             switch (m.Msg)
             {
                 // WM_ACTIVATEAPP covers switching in from another application, which Activated
-                // alone may miss.
+                // alone may miss. A zero WParam means the application is being deactivated.
                 case Win32.WM_ACTIVATEAPP:
-                    if (m_OperationInterface != null)
+                    if ((m_OperationInterface != null) && (m.WParam != IntPtr.Zero))
                     {
                         Trace.WriteLine("Activating server window due to WM_ACTIVATEAPP");
                         m_OperationInterface.Activate(m_OperationID);
@@ -244,7 +244,7 @@ namespace PdbSyncClientLib
             switch (msg)
             {
                 case Win32.WM_ACTIVATEAPP:
-                    if (m_OperationInterface != null)
+                    if ((m_OperationInterface != null) && (wParam != IntPtr.Zero))
                     {
                         Trace.WriteLine("Activating server window due to WM_ACTIVATEAPP");
                         m_OperationInterface.Activate(m_OperationID);

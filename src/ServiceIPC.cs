@@ -164,6 +164,8 @@ namespace PdbSyncClientLib
 
         protected bool IsComplete(Guid operationID)
         {
+            Window mainWindow = null;
+            bool bComplete;
             lock (m_ActiveOperations)
             {
                 OperationStatus<OpType> opStatus;
@@ -175,19 +177,25 @@ namespace PdbSyncClientLib
                     throw new Exception("Unknown operation!");
                 }
 
-                // When the task is done, its host window is closed on the dispatcher thread and
-                // cleared, so a second poll does not close it again. The entry itself stays in the
-                // dictionary, so GetResults can still run after completion.
-                bool bComplete = opStatus.OpTask.IsCompleted;
+                // When the task is done, its host window is cleared here and closed on the
+                // dispatcher thread, so a second poll does not close it again. The entry itself
+                // stays in the dictionary, so GetResults can still run after completion.
+                bComplete = opStatus.OpTask.IsCompleted;
                 if (bComplete && (opStatus.MainWindow != null))
                 {
-                    // The window is closed synchronously while m_ActiveOperations is still locked.
-                    // The dispatcher thread therefore must not wait on this lock.
-                    m_Dispatcher.Invoke(new Action(() => { opStatus.MainWindow.Close(); opStatus.MainWindow = null; }));
+                    mainWindow = opStatus.MainWindow;
+                    opStatus.MainWindow = null;
                 }
-
-                return bComplete;
             }
+
+            // The window is closed synchronously after m_ActiveOperations is unlocked, because the
+            // dispatcher thread takes this lock too (StartOperation, WaitForClientAsync).
+            if (mainWindow != null)
+            {
+                m_Dispatcher.Invoke(new Action(() => { mainWindow.Close(); }));
+            }
+
+            return bComplete;
         }
 
 		protected int GetProcessID()
@@ -197,33 +205,36 @@ namespace PdbSyncClientLib
 
         protected void Activate(Guid operationID)
         {
+            OperationStatus<OpType> opStatus;
             lock (m_ActiveOperations)
 			{
-                OperationStatus<OpType> opStatus;
                 if (!m_ActiveOperations.TryGetValue(operationID, out opStatus))
 				{
 					log.ErrorFormat("ServiceIPC.Activate - Unknown operation {0}", operationID);
 					throw new Exception("Unknown operation!");
 				}
-
-                if (opStatus.MainWindow != null)
-				{
-					m_Dispatcher.Invoke(new Action(() =>
-					{
-                        // When Activate fails, the window is made topmost so it still comes to the
-                        // front. Once activation succeeds, topmost is cleared again.
-                        if (!opStatus.MainWindow.Activate())
-                        {
-							log.Info("Unable to activate the server window! Setting topmost...");
-                            opStatus.MainWindow.Topmost = true;
-						}
-                        else
-						{
-							opStatus.MainWindow.Topmost = false;
-						}
-					}));
-				}
 			}
+
+            // Invoked after m_ActiveOperations is unlocked, as in IsComplete. MainWindow is checked
+            // on the dispatcher thread, where IsComplete closes it, so a closed window is skipped.
+			m_Dispatcher.Invoke(new Action(() =>
+			{
+                Window mainWindow = opStatus.MainWindow;
+                if (mainWindow != null)
+				{
+                    // When Activate fails, the window is made topmost so it still comes to the
+                    // front. Once activation succeeds, topmost is cleared again.
+                    if (!mainWindow.Activate())
+                    {
+						log.Info("Unable to activate the server window! Setting topmost...");
+                        mainWindow.Topmost = true;
+					}
+                    else
+					{
+						mainWindow.Topmost = false;
+					}
+				}
+			}));
         }
 
         /// <summary>
@@ -348,7 +359,8 @@ namespace PdbSyncClientLib
             return base.IsComplete(operationID);
         }
         /// <summary>
-        /// Returns a JSON object. Start has no result, so this produces an empty object.
+        /// Returns a JSON object. Start has no result, so this produces an empty object, or
+        /// rethrows the failure of a failed start.
         /// </summary>
         public string GetResults(Guid operationID)
         {
@@ -368,6 +380,7 @@ namespace PdbSyncClientLib
                     case Operation.Start:
                         // An enum value missing from this switch falls through to the default case
                         // and throws.
+                        opStatus.OpTask.Wait();
                         break;
 				    default: throw new Exception("Unknown operation!");
                 }
@@ -433,8 +446,8 @@ namespace PdbSyncClientLib
         /// <summary>
         /// Results are JSON, with the value under "ReturnValue". Void operations return an empty
         /// object. The cast to Task&lt;T&gt; must match the return type of the interface method
-        /// behind each OpCode, or the cast gives null and Result throws. Reading Result on a
-        /// faulted task rethrows the operation's failure to the caller.
+        /// behind each OpCode, or the cast gives null and Result throws. Reading Result (Wait, for
+        /// a void operation) on a faulted task rethrows the operation's failure to the caller.
         /// </summary>
         public string GetResults(Guid operationID)
         {
@@ -454,6 +467,8 @@ namespace PdbSyncClientLib
                     case Operation.ConfigureLoginDlg:
                     case Operation.DeleteUserAccount:
                     case Operation.RestoreUserAccount:
+                        // No value, but Wait rethrows a failure as Result does below.
+                        opStatus.OpTask.Wait();
                         break;
                     case Operation.GetLoginState:
                         retJObj["ReturnValue"] = JToken.FromObject((opStatus.OpTask as Task<PdbLocalLoginState>).Result);

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -133,6 +134,36 @@ namespace PdbSyncClientLib.Tests
                 Assert.True(client.PackageChangesAsync(owner, "changes").Result);
                 Assert.True(watch.ElapsedMilliseconds >= 3000);
             });
+        }
+
+        /// <summary>
+        /// Records the activations that the parent window forwards.
+        /// </summary>
+        class ActivationRecorder : IBaseIPC
+        {
+            public int Activations;
+            public void KeepAlive() { }
+            public void SetKeepAliveTimeout(int seconds) { }
+            public bool IsComplete(Guid operationID) { return false; }
+            public string GetResults(Guid operationID) { return "{}"; }
+            public int GetProcessID() { return 0; }
+            public void Activate(Guid operationID) { Activations++; }
+        }
+
+        [Fact]
+        public void ParentFormForwardsTheAppsActivationButNotItsDeactivation()
+        {
+            const int WM_ACTIVATEAPP = 0x001C;
+            ActivationRecorder recorder = new ActivationRecorder();
+            Type formType = typeof(PdbSyncClientForm).Assembly.GetType("PdbSyncClientLib.ClientParentForm");
+            MethodInfo wndProc = formType.GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
+            using (Form form = (Form)Activator.CreateInstance(formType, recorder, Guid.NewGuid()))
+            {
+                wndProc.Invoke(form, new object[] { Message.Create(form.Handle, WM_ACTIVATEAPP, IntPtr.Zero, IntPtr.Zero) });
+                Assert.Equal(0, recorder.Activations);
+                wndProc.Invoke(form, new object[] { Message.Create(form.Handle, WM_ACTIVATEAPP, (IntPtr)1, IntPtr.Zero) });
+                Assert.Equal(1, recorder.Activations);
+            }
         }
 
         [Fact]
