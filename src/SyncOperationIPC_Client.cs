@@ -248,7 +248,7 @@ _i_.bSilent = bSilent;
              }
 
              /// <summary>
-             /// The parent windows forward their activation through DoActivate with the same
+             /// The parent windows forward their activation through Activate with the same
              /// operation ID they poll.
              /// </summary>
              public void Activate( System.Guid operationID) 
