@@ -99,26 +99,20 @@ namespace PdbSyncClientLib
         {
             get
             {
-                DateTime value;
                 lock (m_ActiveOperations)
                 {
-                    value = m_LastActiveTime;
+                    return m_LastActiveTime;
                 }
-
-                return value;
             }
         }
         public TimeSpan KeepAliveTimeout
         {
             get
             {
-                TimeSpan value;
                 lock (m_ActiveOperations)
                 {
-                    value = m_KeepAliveTimeout;
+                    return m_KeepAliveTimeout;
                 }
-
-                return value;
             }
         }
 
@@ -385,8 +379,7 @@ namespace PdbSyncClientLib
 				    default: throw new Exception("Unknown operation!");
                 }
 
-                string retValue = retJObj.ToString();
-                return retValue;
+                return retJObj.ToString();
             }
         }
         public int GetProcessID()
@@ -506,8 +499,7 @@ namespace PdbSyncClientLib
 					default: throw new Exception("Unknown operation!");
                 }
 
-                string retValue = retJObj.ToString();
-                return retValue;
+                return retJObj.ToString();
             }
         }
         public int GetProcessID()
