@@ -270,7 +270,7 @@ namespace PdbSyncClientLib
                         opStatus.MainWindow.Show();
 						if (ownerCenter != null)
 						{
-                            var unshowPt = new System.Windows.Point()
+                            var deviceCenter = new System.Windows.Point()
                             {
                                 X = ownerCenter.Value.X,
                                 Y = ownerCenter.Value.Y
@@ -280,11 +280,11 @@ namespace PdbSyncClientLib
                             // it to device-independent units. At 150% scaling, a center of (1500,
                             // 900) becomes (1000, 600), and the window's top-left corner is that
                             // point minus half its width and height.
-                            var mouseTransformMatrix = PresentationSource.FromVisual(opStatus.MainWindow).CompositionTarget.TransformFromDevice;
-                            var shownPt = mouseTransformMatrix.Transform(unshowPt);
+                            var fromDeviceMatrix = PresentationSource.FromVisual(opStatus.MainWindow).CompositionTarget.TransformFromDevice;
+                            var center = fromDeviceMatrix.Transform(deviceCenter);
 
-                            opStatus.MainWindow.Left = shownPt.X - (opStatus.MainWindow.Width / 2);
-                            opStatus.MainWindow.Top = shownPt.Y - (opStatus.MainWindow.Height / 2);
+                            opStatus.MainWindow.Left = center.X - (opStatus.MainWindow.Width / 2);
+                            opStatus.MainWindow.Top = center.Y - (opStatus.MainWindow.Height / 2);
 						}
 
                         // The operation task starts here, with the new window as its owner. The
