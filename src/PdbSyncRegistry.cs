@@ -48,38 +48,38 @@ namespace PdbSyncClientLib
         {
             // A missing registry value yields an empty array; entries without a database
             // connection string are dropped.
-            return (GetRecentConnections(appName, REG_LOCAL_DBS) ?? new SyncConnectionSpec[0]).Select(c => c.DbConnectionString).Where(c => (object)c != null).ToArray();
+            return (GetRecentConnections(appName, REG_LOCAL_DBS) ?? new SyncConnectionSpec[0]).Select(c => c.DbConnectionString).Where(c => c != null).ToArray();
         }
 
 
         public static void UpdateRecentLocalConnections(string appName, SqlConnectionString connection)
         {
-            UpdateRecentConnection( appName, REG_LOCAL_DBS, (SyncConnectionSpec)connection);
+            UpdateRecentConnection( appName, REG_LOCAL_DBS, connection);
         }
 
 
 
         public static SqlConnectionString[] GetRecentIntermediateConnections(string appName)
         {
-            return (GetRecentConnections(appName, REG_INTERMEDIATE_DBS) ?? new SyncConnectionSpec[0]).Select(c => c.DbConnectionString).Where(c => (object)c != null).ToArray();
+            return (GetRecentConnections(appName, REG_INTERMEDIATE_DBS) ?? new SyncConnectionSpec[0]).Select(c => c.DbConnectionString).Where(c => c != null).ToArray();
         }
 
 
         public static void UpdateRecentIntermediateConnections(string appName, SqlConnectionString connection)
         {
-            UpdateRecentConnection(appName, REG_INTERMEDIATE_DBS, (SyncConnectionSpec)connection);
+            UpdateRecentConnection(appName, REG_INTERMEDIATE_DBS, connection);
         }
 
 
         public static SqlConnectionString[] GetRecentMasterDbConnections(string appName)
         {
-            return (GetRecentConnections(appName, REG_MASTER_DBS) ?? new SyncConnectionSpec[0]).Select(c => c.DbConnectionString).Where(c => (object)c != null).ToArray();
+            return (GetRecentConnections(appName, REG_MASTER_DBS) ?? new SyncConnectionSpec[0]).Select(c => c.DbConnectionString).Where(c => c != null).ToArray();
         }
 
 
         public static void UpdateRecentMasterDbConnections(string appName, SqlConnectionString connection)
         {
-            UpdateRecentConnection(appName, REG_MASTER_DBS, (SyncConnectionSpec)connection);
+            UpdateRecentConnection(appName, REG_MASTER_DBS, connection);
         }
 
 
